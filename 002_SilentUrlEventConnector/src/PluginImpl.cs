@@ -167,7 +167,7 @@ namespace SilentUrlEventConnector
         /// </summary>
         public Enum PluginType_8778DB2A_15FD_441E_AD47_B8DADE876F69()
         {
-            return Plugin.PluginType.IEventConnector;
+            return Plugin.PluginType.EventConnector;
         }
 
         /// <summary>

@@ -8,8 +8,6 @@ namespace SilentUrlEventConnector
     {
         public static object GetRegistryValue(String context, String valueName)
         {
-            // No "\\" is inserted here, unlike LoadValues/SaveValues, so context must carry its
-            // own separator for both to hit the same key.
             var regPath = Defines.APP_REGISTRY_PATH + context;
             object value = null;
 
@@ -57,7 +55,7 @@ namespace SilentUrlEventConnector
             // An empty context reads the application root key itself; otherwise it reads a
             // per-context subkey. CreateSubKey creates the key if it is missing, so a first run
             // gets all defaults.
-            regPath = string.IsNullOrEmpty(context) ? Defines.APP_REGISTRY_PATH : Defines.APP_REGISTRY_PATH + "\\" + context;
+            regPath = string.IsNullOrEmpty(context) ? Defines.APP_REGISTRY_PATH : Defines.APP_REGISTRY_PATH + context;
 
             RegistryKey regKeyAppRoot;
             try
@@ -149,7 +147,7 @@ namespace SilentUrlEventConnector
         public static void SaveValues(String context)
         {
             String regPath;
-            regPath = string.IsNullOrEmpty(context) ? Defines.APP_REGISTRY_PATH : Defines.APP_REGISTRY_PATH + "\\" + context;
+            regPath = string.IsNullOrEmpty(context) ? Defines.APP_REGISTRY_PATH : Defines.APP_REGISTRY_PATH + context;
 
             RegistryKey regKeyAppRoot;
             try
