@@ -34,8 +34,16 @@ namespace PluginSystem.Tests
                     dlg?.Invoke((Action)(() =>
                     {
                         title = dlg.Text;
-                        AllControls(dlg).OfType<TextBox>().Single(textBox => textBox.Text == storedUrl).Text = newUrl;
-                        ((Button)(ok ? dlg.AcceptButton : dlg.CancelButton)).PerformClick();
+                        // The button is pressed even when the stored URL is not shown, so that a
+                        // broken dialog fails the assertions instead of hanging the test.
+                        try
+                        {
+                            AllControls(dlg).OfType<TextBox>().Single(textBox => textBox.Text == storedUrl).Text = newUrl;
+                        }
+                        finally
+                        {
+                            ((Button)(ok ? dlg.AcceptButton : dlg.CancelButton)).PerformClick();
+                        }
                     }));
                 }
             });
