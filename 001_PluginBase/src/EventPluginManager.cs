@@ -27,24 +27,26 @@ public class EventPluginManager
     /// </summary>
     private IEventConnector? GetInstance(string pluginId, string context)
     {
-      if (_pluginInstances.TryGetValue(context, out IEventConnector plugin))
-        return plugin;
+      if (_pluginInstances.TryGetValue(context, out ExportLifetimeContext<IEventConnector> plugin))
+        return plugin.Value;
       // Before SetPlugins runs, every lookup returns null and every forwarding method does
       // nothing.
       if(_plugins != null ) 
         foreach(ExportFactory<IEventConnector> epf in _plugins)
         {
           // Each factory creates a new export just to read its id; the ones that do not match are
-          // not kept.
-          IEventConnector? plugin1 = epf.CreateExport().Value;
+          // released again.
+          ExportLifetimeContext<IEventConnector> export = epf.CreateExport();
+          IEventConnector? plugin1 = export.Value;
           if (plugin1 != null && plugin1.GetPluginInfo()!.PluginId == pluginId)
           {
             // Only a matching instance is cached, and it gets the white-label info given to the
             // constructor before it is first returned.
-            _pluginInstances[context] = plugin1;
+            _pluginInstances[context] = export;
             plugin1.SetWhitelabelInfo(_whitelabelCompanyNameShort, _whitelabelProductName);
             return plugin1;
           }
+          export.Dispose();
         }
       return null;
     }
@@ -173,6 +175,7 @@ public class EventPluginManager
       if (plugin != null)
       {
         plugin.Cleanup(context);
+        _pluginInstances[context].Dispose();
         _pluginInstances.Remove(context);
       }
     }
@@ -188,7 +191,7 @@ public class EventPluginManager
     }
 
     private IEnumerable<ExportFactory<IEventConnector>>? _plugins;
-    private readonly Dictionary<string, IEventConnector> _pluginInstances = new();
+    private readonly Dictionary<string, ExportLifetimeContext<IEventConnector>> _pluginInstances = new();
     private string _whitelabelCompanyNameShort;
     private string _whitelabelProductName;
   }

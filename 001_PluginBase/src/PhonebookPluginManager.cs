@@ -27,19 +27,22 @@ namespace PluginBase
     /// </summary>
     private IPhonebookConnector? GetInstance(string pluginId, string context)
     {
-      if ( _pluginInstances.TryGetValue(context, out IPhonebookConnector plugin) )
-        return plugin;
+      if ( _pluginInstances.TryGetValue(context, out ExportLifetimeContext<IPhonebookConnector> plugin) )
+        return plugin.Value;
       if(_plugins != null )
         foreach(ExportFactory<IPhonebookConnector> epf in _plugins)
        {
-        // A new export is created for each factory tried until one matches pluginId.
-        IPhonebookConnector? plugin1 = epf.CreateExport().Value;
+        // A new export is created for each factory tried until one matches pluginId; the others
+        // are released again.
+        ExportLifetimeContext<IPhonebookConnector> export = epf.CreateExport();
+        IPhonebookConnector? plugin1 = export.Value;
         if (plugin1 != null &&  plugin1.GetPluginInfo()!.PluginId == pluginId)
         {
-          _pluginInstances[context] = plugin1;
+          _pluginInstances[context] = export;
           plugin1.SetWhitelabelInfo(_whitelabelCompanyNameShort, _whitelabelProductName);
           return plugin1;
         }
+        export.Dispose();
       }
       return null;
     }
@@ -132,6 +135,7 @@ namespace PluginBase
       if ( plugin != null )
       {
         plugin.Cleanup(context);
+        _pluginInstances[context].Dispose();
         _pluginInstances.Remove(context);
       }
     }
@@ -143,7 +147,7 @@ namespace PluginBase
     }
 
     private IEnumerable<ExportFactory<IPhonebookConnector>>? _plugins;
-    private readonly Dictionary< string, IPhonebookConnector> _pluginInstances = new();
+    private readonly Dictionary< string, ExportLifetimeContext<IPhonebookConnector>> _pluginInstances = new();
     private string _whitelabelCompanyNameShort;
     private string _whitelabelProductName;
   }

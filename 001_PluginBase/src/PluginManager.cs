@@ -88,10 +88,11 @@ namespace PluginBase
       int rv = 0;
       foreach (ExportFactory<IPhonebookConnector> plugin in _phonebookPlugins)
       {
-        PluginInfo info = new PluginInfo(plugin.CreateExport().Value.GetPluginInfo());
+        using var export = plugin.CreateExport();
+        PluginInfo info = new PluginInfo(export.Value.GetPluginInfo());
         info.Type = Plugin.PluginType.PhoneBookConnector;
-        // Dictionary.Add throws on a duplicate PluginId, and this is outside the try.
-        _plugins.Add(info.PluginId, info);
+        // A module loaded again, or another with the same PluginId, replaces the stored info.
+        _plugins[info.PluginId] = info;
         ++rv;
       }
       // Hands the factories over so the managers can create per-context instances.
@@ -99,9 +100,10 @@ namespace PluginBase
 
       foreach (ExportFactory<IEventConnector> plugin in _eventPlugins)
       {
-        PluginInfo info = new PluginInfo(plugin.CreateExport().Value.GetPluginInfo());
+        using var export = plugin.CreateExport();
+        PluginInfo info = new PluginInfo(export.Value.GetPluginInfo());
         info.Type = Plugin.PluginType.EventConnector;
-        _plugins.Add(info.PluginId, info);
+        _plugins[info.PluginId] = info;
         ++rv;
       }
       EventPluginManager.SetPlugins(_eventPlugins);

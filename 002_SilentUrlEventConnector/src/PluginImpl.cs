@@ -468,7 +468,7 @@ namespace SilentUrlEventConnector
             url = url.Replace(CALLER_NAME, Uri.EscapeDataString(callerName ?? string.Empty));
             url = url.Replace(CALLER_NUMBER, Uri.EscapeDataString(callerNumber));
             url = url.Replace(CALLEE_NAME, Uri.EscapeDataString(calleeName ?? string.Empty));
-            url = url.Replace(CALLEE_NUMBER, Uri.EscapeDataString(calleeNumber));
+            url = url.Replace(CALLEE_NUMBER, Uri.EscapeDataString(calleeNumber ?? string.Empty));
             // CallId, GUID, duration and direction are inserted unescaped; direction is the enum
             // name, such as "Incoming".
             url = url.Replace(CALL_ID, Convert.ToString(info.CallId));

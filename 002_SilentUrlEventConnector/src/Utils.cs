@@ -67,6 +67,7 @@ namespace SilentUrlEventConnector
                 return;
             }
 
+            using (regKeyAppRoot)
             if (regKeyAppRoot != null)
             {
                 // Each cast to string throws InvalidCastException if the stored value has another
@@ -161,25 +162,28 @@ namespace SilentUrlEventConnector
                 return;
             }            
 
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_INCOMING, PluginImpl._urlIncoming);
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_OUTGOING, PluginImpl._urlOutgoing);
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_ESTABLISHED, PluginImpl._urlEstablished);
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_CLEARED, PluginImpl._urlCleared);
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_MISSED, PluginImpl._urlMissed);
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_CURRENT_NAME, PluginImpl._currentUserName ?? string.Empty);
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_CURRENT_NUMBER, PluginImpl._currentUserNumber ?? string.Empty);
+            using (regKeyAppRoot)
+            {
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_INCOMING, PluginImpl._urlIncoming);
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_OUTGOING, PluginImpl._urlOutgoing);
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_ESTABLISHED, PluginImpl._urlEstablished);
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_CLEARED, PluginImpl._urlCleared);
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_MISSED, PluginImpl._urlMissed);
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_CURRENT_NAME, PluginImpl._currentUserName ?? string.Empty);
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_CURRENT_NUMBER, PluginImpl._currentUserNumber ?? string.Empty);
 
-            // Booleans are stored as the text "true"/"false" to match the comparison in
-            // LoadValues.
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_MINIMUM_DURATION, PluginImpl._minimumDuration);
+                // Booleans are stored as the text "true"/"false" to match the comparison in
+                // LoadValues.
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_MINIMUM_DURATION, PluginImpl._minimumDuration);
 
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_ONLY_EXTERN_INCOMING, PluginImpl._onlyExternIncoming ? "true" : "false");
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_ONLY_EXTERN_OUTGOING, PluginImpl._onlyExternOutgoing ? "true" : "false");
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_ONLY_EXTERN_ESTABLISHED, PluginImpl._onlyExternEstablished ? "true" : "false");
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_ONLY_EXTERN_CLEARED, PluginImpl._onlyExternCleared ? "true" : "false");
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_ONLY_EXTERN_MISSED, PluginImpl._onlyExternMissed ? "true" : "false");
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_ONLY_EXTERN_INCOMING, PluginImpl._onlyExternIncoming ? "true" : "false");
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_ONLY_EXTERN_OUTGOING, PluginImpl._onlyExternOutgoing ? "true" : "false");
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_ONLY_EXTERN_ESTABLISHED, PluginImpl._onlyExternEstablished ? "true" : "false");
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_ONLY_EXTERN_CLEARED, PluginImpl._onlyExternCleared ? "true" : "false");
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_ONLY_EXTERN_MISSED, PluginImpl._onlyExternMissed ? "true" : "false");
 
-            regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_NUMBER_FORMAT, PluginImpl._numberFormat);
+                regKeyAppRoot.SetValue(Defines.REGISTRY_KEY_NUMBER_FORMAT, PluginImpl._numberFormat);
+            }
         }
 
         public static void DeleteValues(String context)

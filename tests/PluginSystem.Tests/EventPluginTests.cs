@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -28,6 +30,9 @@ namespace PluginSystem.Tests
             Assert.Equal("QuaroLin Silent URL Event Connector", info.Name);
             Assert.Equal("PNG", Encoding.ASCII.GetString(info.Icon, 1, 3));
             Assert.Equal("TEST-PHONEBOOK", Assert.Single(host.Manager.GetPluginsForType(Plugin.PluginType.PhoneBookConnector)).Key);
+            // Loading again replaces the infos under their ids.
+            Assert.Equal(2, host.Manager.LoadPlugins(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins")));
+            Assert.Equal(2, host.Manager.Plugins.Count);
         }
 
         [Theory]
@@ -60,6 +65,11 @@ namespace PluginSystem.Tests
             // Outgoing, the user is the caller; a number up to maxInternLength (4) is left as it is.
             await host.Fire("outgoing", Call(direction: EventConnectorCallDirection.Outgoing));
             Assert.Equal("/out?a=Me%20Myself&b=1234&c=Max%20M%C3%BCller&d=030123456&e=7&f=abc-1&g=10&h=Outgoing", host.NextRequest());
+            // A number the client leaves null is sent empty.
+            var noNumber = Call(direction: EventConnectorCallDirection.Outgoing);
+            noNumber.CallerNumber = null;
+            await host.Fire("outgoing", noNumber);
+            Assert.Equal("/out?a=Me%20Myself&b=1234&c=Max%20M%C3%BCller&d=&e=7&f=abc-1&g=10&h=Outgoing", host.NextRequest());
         }
 
         [Fact]
