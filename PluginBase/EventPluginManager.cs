@@ -37,14 +37,14 @@ public class EventPluginManager
           // Each factory creates a new export just to read its id; the ones that do not match are
           // released again.
           ExportLifetimeContext<IEventConnector> export = epf.CreateExport();
-          IEventConnector? plugin1 = export.Value;
-          if (plugin1 != null && plugin1.GetPluginInfo()!.PluginId == pluginId)
+          IEventConnector? instance = export.Value;
+          if (instance != null && instance.GetPluginInfo()!.PluginId == pluginId)
           {
             // Only a matching instance is cached, and it gets the white-label info given to the
             // constructor before it is first returned.
             _pluginInstances[context] = export;
-            plugin1.SetWhitelabelInfo(_whitelabelCompanyNameShort, _whitelabelProductName);
-            return plugin1;
+            instance.SetWhitelabelInfo(_whitelabelCompanyNameShort, _whitelabelProductName);
+            return instance;
           }
           export.Dispose();
         }

@@ -35,12 +35,12 @@ namespace PluginBase
         // A new export is created for each factory tried until one matches pluginId; the others
         // are released again.
         ExportLifetimeContext<IPhonebookConnector> export = epf.CreateExport();
-        IPhonebookConnector? plugin1 = export.Value;
-        if (plugin1 != null &&  plugin1.GetPluginInfo()!.PluginId == pluginId)
+        IPhonebookConnector? instance = export.Value;
+        if (instance != null &&  instance.GetPluginInfo()!.PluginId == pluginId)
         {
           _pluginInstances[context] = export;
-          plugin1.SetWhitelabelInfo(_whitelabelCompanyNameShort, _whitelabelProductName);
-          return plugin1;
+          instance.SetWhitelabelInfo(_whitelabelCompanyNameShort, _whitelabelProductName);
+          return instance;
         }
         export.Dispose();
       }

@@ -547,7 +547,7 @@ namespace SilentUrlEventConnector
                 {
                     // The national significant number is split into area code and subscriber part.
                     // Example: +49 30 123456 gives "30" and "123456".
-                    var nationalDesign = PhoneNumbers.PhoneNumberUtil.GetInstance().GetNationalSignificantNumber(phonenr).Substring(0, PhoneNumbers.PhoneNumberUtil.GetInstance().GetLengthOfNationalDestinationCode(phonenr));
+                    var nationalDestinationCode = PhoneNumbers.PhoneNumberUtil.GetInstance().GetNationalSignificantNumber(phonenr).Substring(0, PhoneNumbers.PhoneNumberUtil.GetInstance().GetLengthOfNationalDestinationCode(phonenr));
                     var number = PhoneNumbers.PhoneNumberUtil.GetInstance().GetNationalSignificantNumber(phonenr).Substring(PhoneNumbers.PhoneNumberUtil.GetInstance().GetLengthOfNationalDestinationCode(phonenr));
 
                     formatedNumber = !string.IsNullOrEmpty(_numberFormat) ? _numberFormat : Defines.REGISTRY_KEY_NUMBER_FORMAT_DEFAULT;
@@ -557,7 +557,7 @@ namespace SilentUrlEventConnector
                     // letters cannot be hit by later replacements. Example: template "+C A N" with
                     // the number above gives "+49 30 123456".
                     formatedNumber = formatedNumber.Replace("C", phonenr.CountryCode.ToString());
-                    formatedNumber = formatedNumber.Replace("A", nationalDesign);
+                    formatedNumber = formatedNumber.Replace("A", nationalDestinationCode);
                     formatedNumber = formatedNumber.Replace("N", number);
                 }
             }
