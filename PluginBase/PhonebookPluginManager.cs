@@ -59,8 +59,7 @@ namespace PluginBase
     public List<PhonebookEntry> GetList(string pluginId, string context, bool firstChunk)
     {
       IPhonebookConnector plugin = GetInstance( pluginId, context);
-      List<PhonebookEntry> list = (plugin != null) ? plugin.GetList(context, firstChunk) : null;
-      return list;
+      return (plugin != null) ? plugin.GetList(context, firstChunk) : null;
     }
 
     public void OpenSettings(string pluginId, string context)
@@ -76,15 +75,13 @@ namespace PluginBase
     public Boolean DeleteEntry(string pluginId, string context, int id)
     {
       IPhonebookConnector plugin = GetInstance(pluginId, context);
-      Boolean rv =  (plugin != null)  ? plugin.DeleteEntry(context, id) : false;
-      return rv;
+      return (plugin != null) ? plugin.DeleteEntry(context, id) : false;
     }
 
     public Boolean UpdateEntry(string pluginId, string context, PhonebookEntry entry)
     {
       IPhonebookConnector plugin = GetInstance(pluginId, context);
-      Boolean rv =  (plugin != null) ? plugin.UpdateEntry(context, entry) : false;
-      return rv;
+      return (plugin != null) ? plugin.UpdateEntry(context, entry) : false;
     }
 
     /// <summary>
@@ -93,8 +90,7 @@ namespace PluginBase
     public PhonebookEntry CreateEntry(string pluginId, string context, PhonebookEntry entry)
     {
       IPhonebookConnector plugin = GetInstance(pluginId, context);
-      PhonebookEntry rv = (plugin != null) ? plugin.CreateEntry(context, entry) : null;
-      return rv;
+      return (plugin != null) ? plugin.CreateEntry(context, entry) : null;
     }
 
     public void SetWhitelabelInfo(string pluginId, string context, string whitelabelCompanyNameShort, string whitelabelProductName)

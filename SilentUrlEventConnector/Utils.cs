@@ -106,8 +106,6 @@ namespace SilentUrlEventConnector
         private static string LoadValue(RegistryKey regKeyAppRoot, String key)
         {
             String value = String.Empty;
-            Boolean isOk1 = true;
-            Boolean isOk2 = true;
 
             try
             {
@@ -115,8 +113,6 @@ namespace SilentUrlEventConnector
             }
             catch (Exception ex)
             {
-                isOk1 = false;
-                var _ = ex.Message;
             }
 
             if (value == String.Empty)
@@ -137,8 +133,6 @@ namespace SilentUrlEventConnector
                 }
                 catch (Exception ex)
                 {
-                    isOk2 = false;
-                    var _ = ex.Message;
                 }
             }
 
