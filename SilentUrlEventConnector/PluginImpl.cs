@@ -184,7 +184,7 @@ namespace SilentUrlEventConnector
                 Version = "1.0.5",
                 InterfaceVersion = 1,
                 PluginId = "935FB7B9-DB92-4B86-BDC2-329D005F6D68",
-                Capabilities = 5,
+                Capabilities = (int)(EventConnectorCaps.IsDefaultActive | EventConnectorCaps.InitialzeSettingsWhenCreated),
                 Icon = GetIcon()
             };
         }
